@@ -380,6 +380,8 @@ namespace MeldaVia
                     {
                         this.DefaultAppPoolsText    = app_def.OuterXml.ToString();
                     }
+                    sro_ret_val.State       = StateResultConst.OK;
+                    sro_ret_val.Message     = "Parsing pools - count: " + this.Pools.Count.ToString();
                 }
                 catch( Exception err_node )
                 {

@@ -1,3 +1,4 @@
+using System;
 using System.Security.Principal;
 using System.IO;
 using System.Security.AccessControl;
@@ -30,5 +31,36 @@ namespace MeldaVia
         public const int Unknown = -1;
         public const int File = 0;
         public const int Dir = 1;
+    }
+
+    /// <summary>
+    /// One record of a folder walk: the full path, File or Dir, and for a file its size in bytes
+    /// and last write time.
+    /// </summary>
+    public class NtfsItem
+    {
+        public string FullName = "";
+        public int ItemType = NtfsItemType.Unknown;
+        public long Size = 0;
+        public DateTime LastWrite;
+
+        public NtfsItem(FileSystemInfo fs)
+        {
+            FullName = fs.FullName;
+            LastWrite = fs.LastWriteTime;
+            ItemType = (fs is FileInfo) ? NtfsItemType.File : NtfsItemType.Dir;
+            if (fs is FileInfo)
+            {
+                Size = (fs as FileInfo).Length;
+            }
+        }
+
+        /// <summary>
+        /// The record as one tab-separated line: path, type, size, last write time.
+        /// </summary>
+        public string ValueString()
+        {
+            return FullName + "\t" + ItemType + "\t" + Size + "\t" + LastWrite.ToString("yyyy-MM-dd HH:mm:ss");
+        }
     }
 }
