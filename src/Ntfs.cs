@@ -58,6 +58,7 @@ namespace MeldaVia {
         private string source_search_mask_dir = "";
         private string source_search_mask_file = "";
         private Thread thread_search = null;
+        private Thread thread_write = null;
         private bool flag_stop = false;
 
         public object LockSRO = new object();
@@ -176,8 +177,12 @@ namespace MeldaVia {
             get_files(this.source_search_dir);
 
             // Final swap moves whatever is left in the main buffer into the second one so it can
-            // be written below. If a writer thread still holds lock_buffer_second, this waits for
-            // it to finish.
+            // be written below. A writer thread started for the previous batch is waited for first,
+            // so that batch is written before the swap.
+            if (this.thread_write != null)
+            {
+                this.thread_write.Join();
+            }
             List<NtfsItem> buffer_temp;
             lock (lock_buffer)
             {
@@ -464,6 +469,7 @@ namespace MeldaVia {
                         // thread write from a second buffer also import info
                         Thread threadNew = new Thread(buffer_to_file);
                         threadNew.Start(); 
+                        this.thread_write = threadNew;
                     }
                 }
             }
