@@ -21,9 +21,15 @@ namespace MeldaVia.Tests
 
         public MachineState Reg(string key, string name, object value)
         {
-            if (Registry.LocalMachine.OpenSubKey(key) == null)
+            string[] parts = key.Split('\\');
+            for (int i = 1; i <= parts.Length; i++)
             {
-                undo.Add(() => Registry.LocalMachine.DeleteSubKeyTree(key, false));
+                string created = string.Join("\\", parts, 0, i);
+                if (Registry.LocalMachine.OpenSubKey(created) == null)
+                {
+                    undo.Add(() => Registry.LocalMachine.DeleteSubKeyTree(created, false));
+                    break;
+                }
             }
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
             {
