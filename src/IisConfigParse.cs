@@ -893,7 +893,7 @@ namespace MeldaVia
                         // same path under its own key.
                         foreach( XmlAttribute attr in node_one.Attributes )
                         {
-                            if( attr[ "path" ] == null )
+                            if( attr.Name != "path" )
                             {
                                 ret_val += "/t" + attr.Name + "=" + attr.Value;
                             }

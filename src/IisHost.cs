@@ -290,7 +290,7 @@ namespace MeldaVia
             var v = Environment.OSVersion.Version;
             int _major = v.Major;
             int _minor = v.Minor;
-            int _rev = v.Revision;
+            int _build = v.Build;
 
             // Windows Server 2003 / XP 64 bit Edition
             if (_major <= 5)
@@ -325,7 +325,7 @@ namespace MeldaVia
                         res = "2016/Win10";
                         // Build numbers in this range are read as 2019; builds outside it with
                         // major 10 stay "2016/Win10".
-                        if (_rev >= 17623 && _rev <= 17999 )
+                        if (_build >= 17623 && _build <= 17999 )
                             res = "2019";
                         break;
                     default:

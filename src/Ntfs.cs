@@ -293,7 +293,7 @@ namespace MeldaVia {
             {
                 // The whole array length is added before the loop. After a stop, CountFiles can
                 // include files that were never examined.
-                String[] local_dir = Directory.GetFiles(current_dir);
+                String[] local_dir = Directory.GetFiles(current_dir, this.source_search_mask_file);
                 lock(LockCount)
                 {
                     this.CountFiles += local_dir.Length;

@@ -17,10 +17,10 @@ namespace MeldaVia
 
         public static String GetStringFromBytes(byte[] bytes)
         {
-            // An odd trailing byte cannot form a char and is dropped. Copying bytes.Length into
-            // the shorter buffer would overflow it, so an odd length throws.
+            // An odd trailing byte cannot form a char and is dropped: only the bytes that the
+            // char buffer holds are copied.
             char[] Results = new char[bytes.Length / sizeof(char)];
-            Buffer.BlockCopy(bytes, 0, Results, 0, bytes.Length);
+            Buffer.BlockCopy(bytes, 0, Results, 0, Results.Length * sizeof(char));
             return new string(Results);
         }
     }

@@ -104,6 +104,18 @@ namespace MeldaVia.Tests
             Assert.Empty(parse.Sites);
         }
 
+        [Fact]
+        public void SecondLocationWithTheSamePathKeepsItsOtherAttributesInItsKey()
+        {
+            using (TempDir dir = new TempDir())
+            {
+                string config = HostConfig(dir.Path).Replace("<location path=\"ftp/user1\">",
+                    "<location path=\"Site1\" overrideMode=\"Deny\"><system.webServer /></location><location path=\"ftp/user1\">");
+                IisConfigParse parse = Parse(dir.Write("applicationHost.config", config), true);
+                Assert.Equal(new[] { "Site1", "Site1/t/toverrideMode=Deny" }, parse.Sites[0].Locations.Keys);
+            }
+        }
+
         [Collection("Machine")]
         public class Online
         {

@@ -41,6 +41,23 @@ namespace MeldaVia.Tests
         }
 
         [Fact]
+        public void FileMaskLimitsTheFilesWalked()
+        {
+            using (TempDir dir = new TempDir())
+            {
+                string buffer = Path.Combine(dir.Path, "walk.buf");
+                Ntfs ntfs = new Ntfs(MakeTree(dir), "*.*", "*.txt", buffer);
+                ntfs.Run();
+                while (ntfs.IsRunning()) Thread.Sleep(10);
+
+                Assert.Equal(2, ntfs.CountFiles);
+                Assert.Equal(10, ntfs.CountBytes);
+                Assert.Equal(4, File.ReadAllLines(buffer).Length);
+                Assert.DoesNotContain(File.ReadAllLines(buffer), l => l.Contains("b.log"));
+            }
+        }
+
+        [Fact]
         public void MissingFolderGivesNotExistsAndRemovesTheBuffer()
         {
             using (TempDir dir = new TempDir())

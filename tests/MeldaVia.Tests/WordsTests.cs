@@ -19,6 +19,7 @@ namespace MeldaVia.Tests
             byte[] bytes = Other.GetBytesFromStr("AB");
             Assert.Equal(new byte[] { 65, 0, 66, 0 }, bytes);
             Assert.Equal("AB", Other.GetStringFromBytes(bytes));
+            Assert.Equal("AB", Other.GetStringFromBytes(new byte[] { 65, 0, 66, 0, 67 }));
         }
     }
 }
