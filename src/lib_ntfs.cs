@@ -48,10 +48,11 @@ namespace MeldaVia
         {
             FullName = fs.FullName;
             LastWrite = fs.LastWriteTime;
-            ItemType = (fs is FileInfo) ? NtfsItemType.File : NtfsItemType.Dir;
-            if (fs is FileInfo)
+            ItemType = NtfsItemType.Dir;
+            if (fs is FileInfo file)
             {
-                Size = (fs as FileInfo).Length;
+                ItemType = NtfsItemType.File;
+                Size = file.Length;
             }
         }
 
