@@ -49,9 +49,11 @@ namespace MeldaVia
 
             try
             {
-                FileStream fs = new FileStream(file_name, FileMode.Create);
-                fs.Write(data, 0, data.Length);
-                fs.Close();
+                using (FileStream fs = new FileStream(file_name, FileMode.Create))
+                {
+                    fs.Write(data, 0, data.Length);
+                    fs.Close();
+                }
                 SRO.State = StateResultConst.OK;
                 SRO.Message = "Saved binary (length " + data.Length + ") : " + file_name;
             }

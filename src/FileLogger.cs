@@ -90,7 +90,8 @@ namespace MeldaVia
                     log_writer = new StreamWriter(log_full_name, true);
                     log_writer.AutoFlush = true; 
                 }
-                flag = 1;
+                // The new day's file is open, so the next day change rotates again.
+                flag = 0;
                 currDay = DateTime.Now.Date;
             }
         }

@@ -34,9 +34,11 @@ namespace MeldaVia
                 //add new event source
                 EventLog.CreateEventSource(sSource, sLog);
 
-            EventLog myLog = new EventLog();
-            myLog.Source = sSource;
-            myLog.WriteEntry(sEvent, evt_type);
+            using (EventLog myLog = new EventLog())
+            {
+                myLog.Source = sSource;
+                myLog.WriteEntry(sEvent, evt_type);
+            }
         }
 
     }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace MeldaVia.Tests
@@ -27,6 +28,23 @@ namespace MeldaVia.Tests
                 Assert.Equal(2, lines.Length);
                 Assert.Matches(@"^\d\d\.\d\d\.\d\d \d\d:\d\d:\d\d\.\d{3}\tfirst$", lines[0]);
                 Assert.Matches(@"^\d\d:\d\d\tsecond$", lines[1]);
+            }
+        }
+
+        [Fact]
+        public void EveryDayChangeOpensTheDaysFileAgain()
+        {
+            using (TempDir dir = new TempDir())
+            {
+                FileLogger log = new FileLogger("svc", dir.Path + "/");
+                FieldInfo currDay = typeof(FileLogger).GetField("currDay", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int day = 1; day <= 2; day++)
+                {
+                    File.Delete(log.FullFileName);
+                    currDay.SetValue(log, DateTime.Now.Date.AddDays(-1));
+                    log.Write("day " + day);
+                    Assert.True(File.Exists(log.FullFileName), "day " + day);
+                }
             }
         }
 
