@@ -164,6 +164,7 @@ namespace MeldaVia
             sro_ret_val.State               = StateResultConst.Error;
             sro_ret_val.ItemDescription     = SysAppInfo.GetMethodName();
  
+            this.Folders.Clear();
             try
             {
                 if( this.Sites != null )
@@ -239,6 +240,7 @@ namespace MeldaVia
             sro_ret_val.State               = StateResultConst.Error;
             sro_ret_val.ItemDescription     = SysAppInfo.GetMethodName();
 
+            this.Pools.Clear();
             try
             {
                 XmlDocument     conf_doc    = new XmlDocument();
@@ -370,7 +372,7 @@ namespace MeldaVia
                         sro.Message                 = "Online pools: " + exc.Message;
                         sro.Result                  = exc;
                         sro.TypeResult              = exc.GetType();
-                        this.SRO.Add( sro );
+                        lock( this._lock_sro ) { this.SRO.Add( sro ); }
                     }
 
                     // The raw XML of the defaults section is kept verbatim so it can be written to
@@ -652,19 +654,18 @@ namespace MeldaVia
                     // Type 2 marks data taken from a web.config.
                     config_node.ConfigType = 2;
 
-                    // The <location> element itself opens a new key from its first attribute. Its
-                    // descendants have "/location" in their schema path too, so they fall through
-                    // to the else branch and attach to the last key opened.
+                    // The <location> element itself opens its key from its path attribute, or
+                    // takes up the key again for a repeated path. Its descendants have "/location"
+                    // in their schema path too, so they fall through to the else branch and attach
+                    // to the last key opened.
                     if( config_node.IisSchemaPath.Contains( "/location" ) )
                     {
-                        // Only the first attribute is checked, so a <location> whose first
-                        // attribute is not "path" is treated like a child node.
-                        if( config_node.Attributes[ 0 ].Name.Equals( "path" ) )
+                        if( config_node.IisSchemaPath.EndsWith( "/location" ) )
                         {
-                            if( !ret_val.ContainsKey( config_node.Attributes[ 0 ].Value ) )
+                            temp_location_path = this.get_attr_cfg( "path", config_node.Attributes );
+                            if( !ret_val.ContainsKey( temp_location_path ) )
                             {
-                                temp_location_path = config_node.Attributes[ 0 ].Value;
-                                ret_val.Add( config_node.Attributes[ 0 ].Value, new List<IIsConfigNodeData>() );
+                                ret_val.Add( temp_location_path, new List<IIsConfigNodeData>() );
                             }
                         }
                         else
@@ -713,7 +714,7 @@ namespace MeldaVia
 
             Int32   last_slash  = ret_val.LastIndexOf( '/' );
 
-            if( last_slash > 1 )
+            if( last_slash > 0 )
             {
                 ret_val = ret_val.Substring( last_slash + 1 );
             }
@@ -765,9 +766,8 @@ namespace MeldaVia
 
                                     IIsConfigAttribute attr         = new IIsConfigAttribute();
                                     attr.Name                       = "CertHash";
-                                    // The hash bytes are turned into text as UTF-8, so the stored
-                                    // value is a string, not a hex rendering.
-                                    attr.Value                      = Encoding.UTF8.GetString( bind.CertificateHash );
+                                    // The hash bytes are stored as hex, as the host file writes them.
+                                    attr.Value                      = BitConverter.ToString( bind.CertificateHash ).Replace( "-", "" );
                                     cfg_node.Attributes.Add( attr );
 
                                     attr                            = new IIsConfigAttribute();
@@ -802,7 +802,18 @@ namespace MeldaVia
                         }
                     }
                 }
-                catch{}
+                catch( Exception exc )
+                {
+                    // As for pools, a live-query failure is logged as NotFound and the parsed site
+                    // stays in the list.
+                    StateResultObject   sro     = new StateResultObject();
+                    sro.State                   = StateResultConst.NotFound;
+                    sro.ItemDescription         = SysAppInfo.GetMethodName() + "::site-online";
+                    sro.Message                 = "Online site " + sitename + ": " + exc.Message;
+                    sro.Result                  = exc;
+                    sro.TypeResult              = exc.GetType();
+                    lock( this._lock_sro ) { this.SRO.Add( sro ); }
+                }
             }
 
             return ret_val;
@@ -1057,7 +1068,7 @@ namespace MeldaVia
             String  ret_val = path;
             Int32   end_part_path   = path.IndexOf( '/' );
 
-            if( end_part_path >= 2 )
+            if( end_part_path > 0 )
             {
                 ret_val = path.Substring( 0, end_part_path ).Trim();
             }

@@ -93,6 +93,11 @@ namespace MeldaVia.Tests
                 parse.Clean();
                 Assert.Empty(parse.Sites);
                 Assert.Empty(parse.SRO);
+
+                parse.Run();
+                while (parse.IsRunning()) Thread.Sleep(10);
+                Assert.Equal(2, parse.Pools.Count);
+                Assert.Equal(3, parse.Folders.Count);
             }
         }
 
@@ -141,7 +146,7 @@ namespace MeldaVia.Tests
                     Assert.Equal("3", State(parse.Sites[0]));
                     Assert.Equal("1", State(parse.Sites[1]));
                     IIsConfigNodeData ssl = parse.Sites[0].ConfigData.Single(n => n.IisSchemaPath == @"binding\SSLCertHash\*:443:");
-                    Assert.Equal("CertHash=ABC,StoreName=My", ssl.DebugAttributesToString());
+                    Assert.Equal("CertHash=414243,StoreName=My", ssl.DebugAttributesToString());
 
                     Assert.Equal(new[] { PoolStatus.STOPPED, PoolStatus.STARTED }, parse.Pools.Select(p => p.Status));
                 }
@@ -178,6 +183,22 @@ namespace MeldaVia.Tests
                 string text = new IisConfigParse("unused", true).debug_parse_web_config_by_file(dir.Write("web.config", WebConfig));
                 Assert.Equal(" = 1\r\nconfiguration/system.web/compilation = debug=true\r\n" +
                              "admin = 1\r\nconfiguration/location/system.web/authorization/deny = users=?\r\n", text);
+            }
+        }
+
+        [Fact]
+        public void DebugParseKeysEachLocationByItsPathAttribute()
+        {
+            using (TempDir dir = new TempDir())
+            {
+                string text = new IisConfigParse("unused", true).debug_parse_web_config_by_file(dir.Write("web.config", @"<configuration>
+  <location inheritInChildApplications=""false"" path=""a""><system.webServer><defaultDocument><files><clear /></files></defaultDocument></system.webServer></location>
+  <location path=""b""><system.web><httpHandlers><add path=""*.axd"" verb=""*"" /></httpHandlers></system.web></location>
+  <location path=""a""><system.web><compilation debug=""true"" /></system.web></location>
+</configuration>"));
+                Assert.Equal("a = 2\r\nconfiguration/location/system.webServer/defaultDocument/files/clear = \r\n" +
+                             "configuration/location/system.web/compilation = debug=true\r\n" +
+                             "b = 1\r\nconfiguration/location/system.web/httpHandlers/add = path=*.axd,verb=*\r\n", text);
             }
         }
     }
