@@ -33,12 +33,16 @@ namespace MeldaVia
                 MyReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
 
-            if (MyReg != null)
+            using (MyLocalReg)
+            using (MyReg)
             {
-                object obj = MyReg.GetValue("InstallPath");
-                // The cast assumes a string value; a non-string InstallPath would throw
-                // InvalidCastException.
-                if (obj != null) path = (string)obj;
+                if (MyReg != null)
+                {
+                    object obj = MyReg.GetValue("InstallPath");
+                    // The cast assumes a string value; a non-string InstallPath would throw
+                    // InvalidCastException.
+                    if (obj != null) path = (string)obj;
+                }
             }
             return path;
         }
@@ -63,10 +67,14 @@ namespace MeldaVia
                 MyReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion", false);
             }
 
-            if (MyReg != null)
+            using (MyLocalReg)
+            using (MyReg)
             {
-                object obj = MyReg.GetValue("InstallationType");
-                if (obj != null) path = (string)obj;
+                if (MyReg != null)
+                {
+                    object obj = MyReg.GetValue("InstallationType");
+                    if (obj != null) path = (string)obj;
+                }
             }
             return path;
         }
@@ -96,6 +104,7 @@ namespace MeldaVia
 
             // A using block on a null reference is legal and simply skips disposal, so the null
             // branch below still runs.
+            using (MyRegLocal)
             using (path)
             {
                 if (path != null)
@@ -149,6 +158,7 @@ namespace MeldaVia
                 path = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
 
+            using (MyRegLocal)
             using (path)
             {
                 if (path != null)
@@ -266,13 +276,17 @@ namespace MeldaVia
                 path = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\InetStp\\Components");
             }
 
-            if (path != null)
+            using (MyRegLocal)
+            using (path)
             {
-                object val;
-                foreach (string keyname in path.GetValueNames())
+                if (path != null)
                 {
-                    val = path.GetValue(keyname);
-                    if (val != null) res.Add(new IIsIstalledComponents(keyname, (int)val));
+                    object val;
+                    foreach (string keyname in path.GetValueNames())
+                    {
+                        val = path.GetValue(keyname);
+                        if (val != null) res.Add(new IIsIstalledComponents(keyname, (int)val));
+                    }
                 }
             }
             return res;
