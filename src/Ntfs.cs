@@ -140,8 +140,8 @@ namespace MeldaVia {
                 else
                 {
                     // With no source directory the buffer file is closed and deleted, and no
-                    // thread is started.
-                    this.file.Close();
+                    // thread is started. The writer is null where the constructor could not open it.
+                    if (this.file != null) this.file.Close();
                     this.file = null;
                     sro.State = StateResultConst.NotExists;
                     sro.Message = "NTFS main handler. Directory not exists: " + this.source_search_dir;
@@ -377,10 +377,10 @@ namespace MeldaVia {
                     SRO.Add(sro);
                 }
             }
-            // check - main handler signal stop for get_files()
+            // check - main handler signal stop for get_files(); only the walk's root records it
             lock (this.lock_flag)
             {
-                if (this.flag_stop)
+                if (this.flag_stop && dir == this.source_search_dir)
                 {
                     StateResultObject sro = new StateResultObject();
                     sro.ItemDescription = SysAppInfo.GetMethodName();
