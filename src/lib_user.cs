@@ -27,6 +27,7 @@ namespace MeldaVia
             ret = new PrincipalContext(ContextType.Machine);
             if (ctui != null)
             {
+                ret.Dispose();
                 ret = new PrincipalContext(ctui.AD ? ContextType.Domain : ContextType.Machine,
                     String.IsNullOrEmpty(ctui.Dom) ? null : ctui.Dom);
             }
@@ -61,17 +62,20 @@ namespace MeldaVia
                 PrincipalContext pc = CtxHost.GetPrincipalContext(ctui);
                 // With no connection info the check always uses the current domain instead of the
                 // machine context.
-                if (ctui == null) { pc = new PrincipalContext(ContextType.Domain); }
+                if (ctui == null) { pc.Dispose(); pc = new PrincipalContext(ContextType.Domain); }
                 using (PrincipalContext ctx = pc)
                 {
                     // UserPrincipal.Current throws when it cannot resolve the current user in a
                     // domain. The catch treats that as the server not being in Active Directory,
-                    // so State stays NotExists.
+                    // so State stays NotExists, as it does for a machine context.
                     UserPrincipal user = UserPrincipal.Current;
                     string cuser = user.Name + " (" + user.DisplayName + ") " + user.Guid.ToString();
 
-                    SRO.State = StateResultConst.Exists;
-                    SRO.Message = msg + " Current user info: " + cuser;
+                    if (ctx.ContextType == ContextType.Domain)
+                    {
+                        SRO.State = StateResultConst.Exists;
+                        SRO.Message = msg + " Current user info: " + cuser;
+                    }
                 }
             }
             catch (Exception e)

@@ -21,6 +21,7 @@ namespace System.DirectoryServices.AccountManagement
         /// </summary>
         public PrincipalContext(ContextType contextType, string name)
         {
+            ContextType = contextType;
             if (contextType == ContextType.Domain)
             {
                 string domain = Environment.GetEnvironmentVariable("USERDNSDOMAIN");
@@ -34,6 +35,8 @@ namespace System.DirectoryServices.AccountManagement
                 }
             }
         }
+
+        public ContextType ContextType { get; private set; }
 
         public void Dispose() { }
     }

@@ -38,5 +38,15 @@ namespace MeldaVia.Tests
                 Assert.Equal(StateResultConst.NotExists, new AD().ItServerInActiveDirectory(ctui).State);
             }
         }
+
+        [Fact]
+        public void AMachineContextDoesNotPutTheServerInActiveDirectory()
+        {
+            using (new MachineState().Env("USERDNSDOMAIN", null))
+            {
+                ConnectToUserInfo ctui = new ConnectToUserInfo { AD = false, Srv = "web1" };
+                Assert.Equal(StateResultConst.NotExists, new AD().ItServerInActiveDirectory(ctui).State);
+            }
+        }
     }
 }
