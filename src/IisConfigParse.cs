@@ -62,11 +62,11 @@ namespace MeldaVia
             {
                 if( ctui == null )
                 {
-                    path_to_app_host_cfg = IisHost.GetConfigPath() + @"\config\applicationHost.config";
+                    path_to_app_host_cfg = IisHost.GetConfigPath() + @"\config\" + IisConfigNames.APPLICATION;
                 }
                 else
                 {
-                    path_to_app_host_cfg = IisHost.GetConfigPath( true, ctui ) + @"\config\applicationHost.config";
+                    path_to_app_host_cfg = IisHost.GetConfigPath( true, ctui ) + @"\config\" + IisConfigNames.APPLICATION;
                 }
             }
             this.PathToApplicationHostConfig = path_to_app_host_cfg;
@@ -292,7 +292,7 @@ namespace MeldaVia
                             // The pool element's own attributes are stored under the schema path
                             // "root". Its children follow with paths relative to the element, such
                             // as "add/processModel".
-                            IIsConfigNodeData   cfg_pool_prop   = new IIsConfigNodeData( 1 );
+                            IIsConfigNodeData   cfg_pool_prop   = new IIsConfigNodeData( IisConfigTypes.HostConfig );
                             cfg_pool_prop.IisSchemaPath         = "root";
                             parse_attributes( node_one.Attributes, cfg_pool_prop.Attributes );
                             item.ConfigData.Add( cfg_pool_prop );
@@ -427,13 +427,13 @@ namespace MeldaVia
                     // Contains matches both "site/application" and
                     // "site/application/virtualDirectory". The exact comparison below tells them
                     // apart.
-                    List<IIsConfigNodeData>     find_nodes      = single_site.ConfigData.FindAll( delegate( IIsConfigNodeData dlg ) { return dlg.IisSchemaPath.Contains( "site/application" ); } );
+                    List<IIsConfigNodeData>     find_nodes      = single_site.ConfigData.FindAll( delegate( IIsConfigNodeData dlg ) { return dlg.IisSchemaPath.Contains( IisShemaNames.XML_SITE_APP ); } );
                     if( find_nodes != null )
                     {
                         foreach( IIsConfigNodeData sn in find_nodes )
                         {
                             temp_path = this.get_attr_cfg( "path", sn.Attributes );
-                            if( sn.IisSchemaPath.Equals( "site/application", StringComparison.OrdinalIgnoreCase ) )
+                            if( sn.IisSchemaPath.Equals( IisShemaNames.XML_SITE_APP, StringComparison.OrdinalIgnoreCase ) )
                             {
                                 w_app       = new IIsSiteApplication();
                                 w_app.Path  = temp_path;
@@ -480,8 +480,7 @@ namespace MeldaVia
         public String debug_parse_web_config_by_file( String filename )
         {
             String                                          s       = "";
-            SortedList< string, List<IIsConfigNodeData> >   sort    = null;
-            sort    = this.parse_web_config( filename );
+            SortedList< string, List<IIsConfigNodeData> >   sort    = this.parse_web_config( filename );
             for( Int32 i = 0; i < sort.Count; i++ )
             {
                 s += sort.Keys[ i ] + " = " + sort.Values[ i ].Count + "\r\n";
@@ -651,8 +650,7 @@ namespace MeldaVia
                 String                      temp_location_path  = "";
                 foreach( var config_node in ret_data )
                 {
-                    // Type 2 marks data taken from a web.config.
-                    config_node.ConfigType = 2;
+                    config_node.ConfigType = IisConfigTypes.WebConfig;
 
                     // The <location> element itself opens its key from its path attribute, or
                     // takes up the key again for a repeated path. Its descendants have "/location"
@@ -761,7 +759,7 @@ namespace MeldaVia
                                     String hash_path = bind.Schema.Name + "\\SSLCertHash\\";
                                     hash_path += bind.BindingInformation;
 
-                                    IIsConfigNodeData cfg_node      = new IIsConfigNodeData( 1 );
+                                    IIsConfigNodeData cfg_node      = new IIsConfigNodeData( IisConfigTypes.HostConfig );
                                     cfg_node.IisSchemaPath          = hash_path;
 
                                     IIsConfigAttribute attr         = new IIsConfigAttribute();
@@ -791,7 +789,7 @@ namespace MeldaVia
                             }
                             
                             //  SITE STATE
-                            IIsConfigNodeData node          = new IIsConfigNodeData( 1 );
+                            IIsConfigNodeData node          = new IIsConfigNodeData( IisConfigTypes.HostConfig );
                             node.IisSchemaPath              = @"\site\state\";
 
                             IIsConfigAttribute attr_state   = new IIsConfigAttribute();
@@ -855,10 +853,10 @@ namespace MeldaVia
                         IIsConfigSite   item    = new IIsConfigSite();
                         // A missing name or id is replaced with a placeholder. Placeholder sites
                         // still enter the list and can match locations.
-                        item.SiteName           = node_one.Attributes[ "name" ] != null ? node_one.Attributes[ "name" ].Value.ToString() : "sitename_not_found";
-                        item.ID                 = node_one.Attributes[ "id" ] != null ? node_one.Attributes[ "id" ].Value.ToString() : "000";
+                        item.SiteName           = node_one.Attributes[ "name" ] != null ? node_one.Attributes[ "name" ].Value.ToString() : IisDefaultData.SITE_NAME_NOT_FOUND;
+                        item.ID                 = node_one.Attributes[ "id" ] != null ? node_one.Attributes[ "id" ].Value.ToString() : IisDefaultData.SITE_ID_NOT_FOUND;
                         
-                        IIsConfigNodeData   cfg_site_prop   = new IIsConfigNodeData( 1 );
+                        IIsConfigNodeData   cfg_site_prop   = new IIsConfigNodeData( IisConfigTypes.HostConfig );
                         cfg_site_prop.IisSchemaPath         = "root";
                         parse_attributes( node_one.Attributes, cfg_site_prop.Attributes );
                         item.ConfigData.Add( cfg_site_prop );
@@ -898,7 +896,7 @@ namespace MeldaVia
                     if( node_one != null && node_one.Attributes != null )
                     {
                         // build temp part
-                        String  ret_val = "";
+                        String  key_suffix  = "";
                         // Builds a suffix from the location's other attributes, such as
                         // "/toverrideMode=Deny". It is used to keep a second <location> with the
                         // same path under its own key.
@@ -906,13 +904,13 @@ namespace MeldaVia
                         {
                             if( attr.Name != "path" )
                             {
-                                ret_val += "/t" + attr.Name + "=" + attr.Value;
+                                key_suffix += "/t" + attr.Name + "=" + attr.Value;
                             }
                         }
                         
                         // A location without a path gets the placeholder, which matches a site
                         // only if one was given the same placeholder name.
-                        String  temp_path   = node_one.Attributes[ "path" ] != null ? node_one.Attributes[ "path" ].Value.ToString() : "sitename_not_found";
+                        String  temp_path   = node_one.Attributes[ "path" ] != null ? node_one.Attributes[ "path" ].Value.ToString() : IisDefaultData.SITE_NAME_NOT_FOUND;
                         if( !String.IsNullOrEmpty( temp_path ) )
                         {
                             String  site_name   = this.get_site_name_from_path( temp_path );
@@ -930,7 +928,7 @@ namespace MeldaVia
                                 }
                                 else
                                 {
-                                    String      cust_key    = temp_path + "/t" + ret_val;
+                                    String      cust_key    = temp_path + "/t" + key_suffix;
                                     if( !find_site.Locations.ContainsKey( cust_key ) )
                                     {
                                         find_site.Locations.Add( cust_key, collect );
@@ -1092,7 +1090,7 @@ namespace MeldaVia
                 temp_path = parent_path + "/" + n.Name;
             }
 
-            IIsConfigNodeData   temp    = new IIsConfigNodeData( 1 );
+            IIsConfigNodeData   temp    = new IIsConfigNodeData( IisConfigTypes.HostConfig );
             temp.IisSchemaPath          = temp_path;
             this.parse_attributes( n.Attributes, temp.Attributes );
             cfgn.Add( temp );
@@ -1143,137 +1141,137 @@ namespace MeldaVia
                         // Locations, "<stlocend>", then applications. Each application holds its
                         // ConfigData, its virtual directories with their locations, and its own
                         // locations. A reader depends on this order.
-                        txt = "<st001>" + ssite.ID + "\t" + ssite.SiteName + "<st002>";
+                        txt = IisGaSavedFile.ST001 + ssite.ID + "\t" + ssite.SiteName + IisGaSavedFile.ST002;
                         foreach( IIsConfigNodeData node in ssite.ConfigData )
                         {
                             // ConfigType is written first so a reader can tell host-file nodes (1)
                             // from web.config nodes (2).
-                            txt += "<scf001>" + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + "<scf002>";
+                            txt += IisGaSavedFile.SCF001 + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + IisGaSavedFile.SCF002;
                             foreach( IIsConfigAttribute attr in node.Attributes )
                             {
-                                txt += attr.Name + "\t" + attr.Value + "<sa000>";
+                                txt += attr.Name + "\t" + attr.Value + IisGaSavedFile.SA000;
                             }
                         }
-                        txt += "<stend>";
+                        txt += IisGaSavedFile.STEND;
                         foreach( String iloc in ssite.Locations.Keys )
                         {
-                            txt += "<stloc001>" + iloc + "<stloc002>";
+                            txt += IisGaSavedFile.STLOC001 + iloc + IisGaSavedFile.STLOC002;
                             foreach( IIsConfigNodeData loc_item in ssite.Locations[ iloc ] )
                             {
-                                txt += "<scf001>" + loc_item.ConfigType.ToString() + "\t" + loc_item.IisSchemaPath + "<scf002>";
+                                txt += IisGaSavedFile.SCF001 + loc_item.ConfigType.ToString() + "\t" + loc_item.IisSchemaPath + IisGaSavedFile.SCF002;
                                 foreach( IIsConfigAttribute attr in loc_item.Attributes )
                                 {
-                                    txt += attr.Name + "\t" + attr.Value + "<sa000>";
+                                    txt += attr.Name + "\t" + attr.Value + IisGaSavedFile.SA000;
                                 }
                             }
                         }
-                        txt += "<stlocend>";
+                        txt += IisGaSavedFile.STLOCEND;
                         foreach( IIsSiteApplication app in ssite.Applications )
                         {
-                            txt += "<stapp001>" + app.Name + "\t" + app.Path + "\t" + app.PhysicalPath + "\t" + app.Pool + "<stapp002>";
+                            txt += IisGaSavedFile.STAPP001 + app.Name + "\t" + app.Path + "\t" + app.PhysicalPath + "\t" + app.Pool + IisGaSavedFile.STAPP002;
                             foreach( IIsConfigNodeData node in app.ConfigData )
                             {
-                                txt += "<scf001>" + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + "<scf002>";
+                                txt += IisGaSavedFile.SCF001 + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + IisGaSavedFile.SCF002;
                                 foreach( IIsConfigAttribute attr in node.Attributes )
                                 {
-                                    txt += attr.Name + "\t" + attr.Value + "<sa000>";
+                                    txt += attr.Name + "\t" + attr.Value + IisGaSavedFile.SA000;
                                 }
                             }
-                            txt += "<stappend>";
+                            txt += IisGaSavedFile.STAPPEND;
                             foreach( IIsSiteVirtualDirectory vd in app.VirtualDir )
                             {
-                                txt += "<stappvd001>" + vd.Name + "\t" + vd.Path + "\t" + vd.PhysicalPath + "<stappvd002>";
+                                txt += IisGaSavedFile.STAPPVD001 + vd.Name + "\t" + vd.Path + "\t" + vd.PhysicalPath + IisGaSavedFile.STAPPVD002;
                                 foreach( IIsConfigNodeData node in vd.ConfigData )
                                 {
-                                    txt += "<scf001>" + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + "<scf002>";
+                                    txt += IisGaSavedFile.SCF001 + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + IisGaSavedFile.SCF002;
                                     foreach( IIsConfigAttribute attr in node.Attributes )
                                     {
-                                        txt += attr.Name + "\t" + attr.Value + "<sa000>";
+                                        txt += attr.Name + "\t" + attr.Value + IisGaSavedFile.SA000;
                                     }
                                 }
-                                txt += "<stappvdend001>";
+                                txt += IisGaSavedFile.STAPPVDEND001;
                                 foreach( String vd_appl in vd.Locations.Keys )
                                 {
-                                    txt += "<stlocapvd001>" + vd_appl + "<stlocapvd002>";
+                                    txt += IisGaSavedFile.STLOCAPVD001 + vd_appl + IisGaSavedFile.STLOCAPVD002;
                                     foreach( IIsConfigNodeData node in vd.Locations[ vd_appl ] )
                                     {
-                                        txt += "<scf001>" + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + "<scf002>";
+                                        txt += IisGaSavedFile.SCF001 + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + IisGaSavedFile.SCF002;
                                         foreach( IIsConfigAttribute attr in node.Attributes )
                                         {
-                                            txt += attr.Name + "\t" + attr.Value + "<sa000>";
+                                            txt += attr.Name + "\t" + attr.Value + IisGaSavedFile.SA000;
                                         }
                                     }
                                 }
-                                txt += "<stappvdend002>";
+                                txt += IisGaSavedFile.STAPPVDEND002;
                             }
 
-                            txt += "<stapplocst001>";
+                            txt += IisGaSavedFile.STAPPLOCST001;
                             foreach( String loc_app in app.Locations.Keys )
                             {
-                                txt += "<applocst001>" + loc_app + "<applocst002>";
+                                txt += IisGaSavedFile.APPLOCST001 + loc_app + IisGaSavedFile.APPLOCST002;
                                 foreach( IIsConfigNodeData node in app.Locations[ loc_app ] )
                                 {
-                                    txt += "<scf001>" + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + "<scf002>";
+                                    txt += IisGaSavedFile.SCF001 + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + IisGaSavedFile.SCF002;
                                     foreach( IIsConfigAttribute attr in node.Attributes )
                                     {
-                                        txt += attr.Name + "\t" + attr.Value + "<sa000>";
+                                        txt += attr.Name + "\t" + attr.Value + IisGaSavedFile.SA000;
                                     }
                                 }
                             }
-                            txt += "<stapplocst002>";
+                            txt += IisGaSavedFile.STAPPLOCST002;
                         }
 
 
-                        txt += "<stappsend001>";
+                        txt += IisGaSavedFile.STAPPSEND001;
 
                         sw.WriteLine( txt );
                         // The marker goes after every site line, including the last, so a reader
                         // can split on it.
-                        sw.WriteLine( "<#!--- zSITEz -- !#>" );
+                        sw.WriteLine( IisGaSavedFile.DELIMITER_SITES );
                         sw.Flush();
                     }
 
-                    sw.WriteLine( "<#!--- zPOOLSz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_POOLS );
                     foreach( IIsConfigPool pool in this.Pools )
                     {
                         // Status is written by name through ToString. Pools that were never
                         // matched live keep their initial status.
-                        txt = "<cfgpool001>" + pool.PoolName + "\t" + pool.Status.ToString() + "\t" + pool.VerAspNet + "\t" + pool.ManagedPipeline + "\t" + pool.Identity + "<cfgpool002>";
+                        txt = IisGaSavedFile.CFGPOOL001 + pool.PoolName + "\t" + pool.Status.ToString() + "\t" + pool.VerAspNet + "\t" + pool.ManagedPipeline + "\t" + pool.Identity + IisGaSavedFile.CFGPOOL002;
                         foreach( IIsConfigNodeData node in pool.ConfigData )
                         {
-                            txt += "<scf001>" + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + "<scf002>";
+                            txt += IisGaSavedFile.SCF001 + node.ConfigType.ToString() + "\t" + node.IisSchemaPath + IisGaSavedFile.SCF002;
                             foreach( IIsConfigAttribute attr in node.Attributes )
                             {
-                                txt += attr.Name + "\t" + attr.Value + "<sa000>";
+                                txt += attr.Name + "\t" + attr.Value + IisGaSavedFile.SA000;
                             }
                         }
                         sw.WriteLine( txt );
                     }
                     sw.Flush();
 
-                    sw.WriteLine( "<#!--- zPOOLSz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_POOLS );
 
-                    sw.WriteLine( "<#!--- zPOOLSDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_POOLS_DEFAULT_TEXT );
                     // An empty default text still writes an empty line between its markers, so the
                     // block is always present.
                     sw.WriteLine( this.DefaultAppPoolsText );
-                    sw.WriteLine( "<#!--- zPOOLSDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_POOLS_DEFAULT_TEXT );
 
-                    sw.WriteLine( "<#!--- zSITESDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_SITES_DEFAULT_TEXT );
                     sw.WriteLine( this.DefaultSitesText );
-                    sw.WriteLine( "<#!--- zSITESDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_SITES_DEFAULT_TEXT );
 
-                    sw.WriteLine( "<#!--- zAPPSDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_APPS_DEFAULT_TEXT );
                     sw.WriteLine( this.DefaultApplicationsText );
-                    sw.WriteLine( "<#!--- zAPPSDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_APPS_DEFAULT_TEXT );
 
-                    sw.WriteLine( "<#!--- zVDIRSDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_VDIRS_DEFAULT_TEXT );
                     sw.WriteLine( this.DefaultVirtDirText );
-                    sw.WriteLine( "<#!--- zVDIRSDEFAULTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_VDIRS_DEFAULT_TEXT );
 
-                    sw.WriteLine( "<#!--- zWEBIISHOSTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_WEB_IIS_HOST_TEXT );
                     sw.WriteLine( this.DefaultSystemWebServerText );
-                    sw.WriteLine( "<#!--- zWEBIISHOSTTEXTz -- !#>" );
+                    sw.WriteLine( IisGaSavedFile.DELIMITER_WEB_IIS_HOST_TEXT );
 
                     sw.Flush();
                     sw.Close();
