@@ -188,7 +188,6 @@ namespace MeldaVia {
             {
                 lock (lock_buffer_second)
                 {
-                    buffer_temp = null;
                     buffer_temp = this.buffer;
                     this.buffer = this.buffer_second;
                     this.buffer_second = buffer_temp;
@@ -219,7 +218,7 @@ namespace MeldaVia {
             sro.ItemDescription = SysAppInfo.GetMethodName();
             sro.State = StateResultConst.OK;
             // Integer division, so 1500 bytes is reported as 1 Kb.
-            sro.Message = "Main file/dir handler - done. Files: " + CountFiles + ". Dirs: " + CountDirs + ". Size (Kb): " + (CountBytes/1024) + ". Source: " + this.source_search_dir;
+            sro.Message = "Main file/dir handler - done. Files: " + CountFiles + ". Dirs: " + CountDirs + ". Size (Kb): " + (CountBytes/IEMT_SPACE.KB) + ". Source: " + this.source_search_dir;
             lock (LockSRO)
             {
                 SRO.Add(sro);
@@ -282,7 +281,7 @@ namespace MeldaVia {
             if (this.thread_search != null)
             {
                 // After Run on a missing directory there is no thread, so this returns false.
-                flag_result = (this.thread_search.IsAlive || this.thread_search.ThreadState == System.Threading.ThreadState.Running) ? true : false;
+                flag_result = this.thread_search.IsAlive || this.thread_search.ThreadState == System.Threading.ThreadState.Running;
             }
             return flag_result;
         }
@@ -293,12 +292,12 @@ namespace MeldaVia {
             {
                 // The whole array length is added before the loop. After a stop, CountFiles can
                 // include files that were never examined.
-                String[] local_dir = Directory.GetFiles(current_dir, this.source_search_mask_file);
+                String[] local_files = Directory.GetFiles(current_dir, this.source_search_mask_file);
                 lock(LockCount)
                 {
-                    this.CountFiles += local_dir.Length;
+                    this.CountFiles += local_files.Length;
                 }
-                foreach (String sFile in local_dir)
+                foreach (String sFile in local_files)
                 {
                     lock (this.lock_flag)
                     {
@@ -310,7 +309,7 @@ namespace MeldaVia {
                         }
                     } // end lock flag stop
 
-                    get_file_info(sFile, 0);
+                    get_file_info(sFile, NtfsItemType.File);
 
                 } // end of foreach work dir
             }
@@ -329,12 +328,11 @@ namespace MeldaVia {
 
         private void get_files(string dir)
         {
-            string local_dir = dir;
             try
             {
                 // Only subdirectories matching the directory mask are listed and descended into.
                 // As with files, their count is added before any are visited.
-                String[] local_dir_array = Directory.GetDirectories(local_dir, this.source_search_mask_dir, SearchOption.TopDirectoryOnly);
+                String[] local_dir_array = Directory.GetDirectories(dir, this.source_search_mask_dir, SearchOption.TopDirectoryOnly);
                 lock(LockCount)
                 {
                     this.CountDirs += local_dir_array.Length;
@@ -349,7 +347,7 @@ namespace MeldaVia {
                         }
                     } 
                     // take info about current dir for table \\filename
-                    get_file_info(sDir, 1);
+                    get_file_info(sDir, NtfsItemType.Dir);
                     // for files in current dir sDir
                     get_files_info_list(sDir);
                     
@@ -395,7 +393,7 @@ namespace MeldaVia {
         }
 
         /// <summary>
-        /// file_item_type is 0 for a file and 1 for a directory. Any other value produces no
+        /// file_item_type is NtfsItemType.File or NtfsItemType.Dir. Any other value produces no
         /// record.
         /// </summary>
         private void get_file_info(string full_path_name, int file_item_type)
@@ -403,11 +401,11 @@ namespace MeldaVia {
             System.IO.FileSystemInfo fs = null;
             try
             {
-                if (file_item_type == 1) // dir mode
+                if (file_item_type == NtfsItemType.Dir) // dir mode
                 {
                     fs = new DirectoryInfo(full_path_name);
                 }
-                if (file_item_type == 0) // file
+                if (file_item_type == NtfsItemType.File) // file
                 {
                     fs = new FileInfo(full_path_name);
                     if (fs != null)
@@ -457,7 +455,6 @@ namespace MeldaVia {
                             {
                                 //------------------------------------------------------------------действия на переключении буферов
                                 List<NtfsItem> buffer_temp;  // замена буферов указателями
-                                buffer_temp = null;
                                 buffer_temp = this.buffer;
                                 this.buffer = this.buffer_second;
                                 this.buffer_second = buffer_temp;
