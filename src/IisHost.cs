@@ -19,21 +19,21 @@ namespace MeldaVia
         {
             string path = "";
             Microsoft.Win32.RegistryKey MyReg = null;
-            Microsoft.Win32.RegistryKey MyLocalReg = null;
+            Microsoft.Win32.RegistryKey MyRemoteReg = null;
 
             if (remote == true)
             {
-                MyLocalReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
+                MyRemoteReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
                 // A remote key that cannot be opened gives null here and the method falls through
                 // to the empty result.
-                MyReg = MyLocalReg.OpenSubKey("Software\\Microsoft\\InetStp", false);
+                MyReg = MyRemoteReg.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
             else
             { 
                 MyReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
 
-            using (MyLocalReg)
+            using (MyRemoteReg)
             using (MyReg)
             {
                 if (MyReg != null)
@@ -49,34 +49,34 @@ namespace MeldaVia
 
         /// <summary>
         /// Reads InstallationType from the Windows NT CurrentVersion key, returning an empty string
-        /// when it is missing. The local named path holds that value, not a file path.
+        /// when it is missing.
         /// </summary>
         public static string GetServerInstallType(bool remote = false, ConnectToUserInfo conn = null)
         {
-            string path = "";
+            string install_type = "";
             Microsoft.Win32.RegistryKey MyReg = null;
-            Microsoft.Win32.RegistryKey MyLocalReg = null;
+            Microsoft.Win32.RegistryKey MyRemoteReg = null;
 
             if (remote == true)
             {
-                MyLocalReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
-                MyReg = MyLocalReg.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion", false);
+                MyRemoteReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
+                MyReg = MyRemoteReg.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion", false);
             }
             else
             {
                 MyReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion", false);
             }
 
-            using (MyLocalReg)
+            using (MyRemoteReg)
             using (MyReg)
             {
                 if (MyReg != null)
                 {
                     object obj = MyReg.GetValue("InstallationType");
-                    if (obj != null) path = (string)obj;
+                    if (obj != null) install_type = (string)obj;
                 }
             }
-            return path;
+            return install_type;
         }
 
         /// <summary>
@@ -87,44 +87,44 @@ namespace MeldaVia
         public static int GetVersion(bool remote = false, ConnectToUserInfo conn = null)
         {
             int res = 0;
-            string LMV = "0";
-            string LMiV = "0";
-            Microsoft.Win32.RegistryKey path = null;
-            Microsoft.Win32.RegistryKey MyRegLocal = null;
+            string major = "0";
+            string minor = "0";
+            Microsoft.Win32.RegistryKey MyReg = null;
+            Microsoft.Win32.RegistryKey MyRemoteReg = null;
 
             if (remote == true)
             {
-                MyRegLocal = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
-                path = MyRegLocal.OpenSubKey("Software\\Microsoft\\InetStp", false);
+                MyRemoteReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
+                MyReg = MyRemoteReg.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
             else
             {
-                path = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\InetStp", false);
+                MyReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
 
             // A using block on a null reference is legal and simply skips disposal, so the null
             // branch below still runs.
-            using (MyRegLocal)
-            using (path)
+            using (MyRemoteReg)
+            using (MyReg)
             {
-                if (path != null)
+                if (MyReg != null)
                 {
-                    LMV = Convert.ToString(path.GetValue("MajorVersion", 0));
-                    LMiV = Convert.ToString(path.GetValue("MinorVersion", 0));
+                    major = Convert.ToString(MyReg.GetValue("MajorVersion", 0));
+                    minor = Convert.ToString(MyReg.GetValue("MinorVersion", 0));
                 }
                 else
                 {
                     // The 32-bit view under Wow6432Node is tried only when the native InetStp key
                     // is missing entirely, not when its values are missing.
-                    Microsoft.Win32.RegistryKey path64 = (remote == true)
-                        ? MyRegLocal.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\InetStp", false)
+                    Microsoft.Win32.RegistryKey MyReg64 = (remote == true)
+                        ? MyRemoteReg.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\InetStp", false)
                         : Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\InetStp", false);
-                    using (path64)
+                    using (MyReg64)
                     {
-                        if (path64 != null)
+                        if (MyReg64 != null)
                         {
-                            LMV = Convert.ToString(path64.GetValue("MajorVersion", 0));
-                            LMiV = Convert.ToString(path64.GetValue("MinorVersion", 0));
+                            major = Convert.ToString(MyReg64.GetValue("MajorVersion", 0));
+                            minor = Convert.ToString(MyReg64.GetValue("MinorVersion", 0));
                         }
                     }
                 }
@@ -132,7 +132,7 @@ namespace MeldaVia
 
             // Convert.ToInt32 throws FormatException if a version value is stored as a non-numeric
             // string.
-            res = Convert.ToInt32(LMV) * 10 + Convert.ToInt32(LMiV);
+            res = Convert.ToInt32(major) * 10 + Convert.ToInt32(minor);
             return res;
         }
 
@@ -143,53 +143,53 @@ namespace MeldaVia
         public static string GetVersionString(bool remote = false, ConnectToUserInfo conn = null)
         {
             string res = "0.0";
-            string LMV = "0";
-            string LMiV = "0";
-            Microsoft.Win32.RegistryKey path = null;
-            Microsoft.Win32.RegistryKey MyRegLocal = null;
+            string major = "0";
+            string minor = "0";
+            Microsoft.Win32.RegistryKey MyReg = null;
+            Microsoft.Win32.RegistryKey MyRemoteReg = null;
 
             if (remote == true)
             {
-                MyRegLocal = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
-                path = MyRegLocal.OpenSubKey("Software\\Microsoft\\InetStp", false);
+                MyRemoteReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
+                MyReg = MyRemoteReg.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
             else
             {
-                path = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\InetStp", false);
+                MyReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\InetStp", false);
             }
 
-            using (MyRegLocal)
-            using (path)
+            using (MyRemoteReg)
+            using (MyReg)
             {
-                if (path != null)
+                if (MyReg != null)
                 {
-                    LMV = Convert.ToString(path.GetValue("MajorVersion", 0));
-                    LMiV = Convert.ToString(path.GetValue("MinorVersion", 0));
+                    major = Convert.ToString(MyReg.GetValue("MajorVersion", 0));
+                    minor = Convert.ToString(MyReg.GetValue("MinorVersion", 0));
                 }
                 else
                 {
-                    Microsoft.Win32.RegistryKey path64;
+                    Microsoft.Win32.RegistryKey MyReg64;
                     if (remote == true)
                     {
-                        path64 = MyRegLocal.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\InetStp", false);
+                        MyReg64 = MyRemoteReg.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\InetStp", false);
                     }
                     else
                     {
-                        path64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\InetStp", false);
+                        MyReg64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\InetStp", false);
                     }
-                    using (path64)
+                    using (MyReg64)
                     {
-                        if (path64 != null)
+                        if (MyReg64 != null)
                         {
-                            LMV = Convert.ToString(path64.GetValue("MajorVersion", 0));
-                            LMiV = Convert.ToString(path64.GetValue("MinorVersion", 0));
+                            major = Convert.ToString(MyReg64.GetValue("MajorVersion", 0));
+                            minor = Convert.ToString(MyReg64.GetValue("MinorVersion", 0));
                         }
                     }
                 }
             }
 
             // Adding the char to a string concatenates; it is not numeric addition.
-            res = LMV + '.' + LMiV;
+            res = major + '.' + minor;
             return res;
         }
 
@@ -263,28 +263,28 @@ namespace MeldaVia
         public static List<IIsIstalledComponents> GetInstalledComponents(bool remote = false, ConnectToUserInfo conn = null)
         {
             List<IIsIstalledComponents> res = new List<IIsIstalledComponents>();
-            Microsoft.Win32.RegistryKey path = null;
-            Microsoft.Win32.RegistryKey MyRegLocal = null;
+            Microsoft.Win32.RegistryKey MyReg = null;
+            Microsoft.Win32.RegistryKey MyRemoteReg = null;
 
             if (remote == true)
             {
-                MyRegLocal = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
-                path = MyRegLocal.OpenSubKey("SOFTWARE\\Microsoft\\InetStp\\Components", false);
+                MyRemoteReg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, conn.Srv);
+                MyReg = MyRemoteReg.OpenSubKey("SOFTWARE\\Microsoft\\InetStp\\Components", false);
             }
             else
             {
-                path = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\InetStp\\Components");
+                MyReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\InetStp\\Components");
             }
 
-            using (MyRegLocal)
-            using (path)
+            using (MyRemoteReg)
+            using (MyReg)
             {
-                if (path != null)
+                if (MyReg != null)
                 {
                     object val;
-                    foreach (string keyname in path.GetValueNames())
+                    foreach (string keyname in MyReg.GetValueNames())
                     {
-                        val = path.GetValue(keyname);
+                        val = MyReg.GetValue(keyname);
                         if (val != null) res.Add(new IIsIstalledComponents(keyname, (int)val));
                     }
                 }
