@@ -77,23 +77,23 @@ namespace MeldaVia
             SRO.State = StateResultConst.Error;
             SRO.ItemDescription = SysAppInfo.GetMethodName();
 
-            long lenght = (long)0;
+            long length = 0;
             data = null;
 
             if (File.Exists(file_name))
             {
                 FileInfo fInfo = new FileInfo(file_name);
-                lenght = fInfo.Length;
+                length = fInfo.Length;
 
                 try
                 {
                     data = File.ReadAllBytes(file_name);
                     SRO.State = StateResultConst.OK;
-                    SRO.Message = "Loaded binary (length " + lenght + ") : " + file_name;
+                    SRO.Message = "Loaded binary (length " + length + ") : " + file_name;
                 }
                 catch (Exception e)
                 {
-                    SRO.Message = "Data not loaded from binary (length " + lenght + ") : " + file_name;
+                    SRO.Message = "Data not loaded from binary (length " + length + ") : " + file_name;
                     SRO.Result = e;
                     SRO.TypeResult = e.GetType();
                 }
@@ -193,7 +193,7 @@ namespace MeldaVia
             StateResultObject SRO = new StateResultObject(StateResultConst.Undefined, "", null, "");
             SRO.State = StateResultConst.Error;
             SRO.ItemDescription = SysAppInfo.GetMethodName();
-            long file_size = (long)0;
+            long file_size = 0;
 
             try
             {

@@ -22,7 +22,7 @@ namespace MeldaVia
         public int ConfigType = -1;         
         public string Tag = "";
 
-        public IIsConfigNodeData(int cfg_type = 1)
+        public IIsConfigNodeData(int cfg_type = IisConfigTypes.HostConfig)
         {
             Attributes = new List<IIsConfigAttribute>();
             ConfigType = cfg_type;

@@ -25,19 +25,17 @@ namespace MeldaVia
         public static void WriteEventToWindowsLog(string strEvent, string strMyApp, EventLogEntryType evt_type = EventLogEntryType.Error)
         {
             //Запись в Event Viewer
-            string sSource = strMyApp;
             string sLog = "Application";
-            string sEvent = strEvent;
 
             //check incoming event source not registered in event view
-            if (!EventLog.SourceExists(sSource))
+            if (!EventLog.SourceExists(strMyApp))
                 //add new event source
-                EventLog.CreateEventSource(sSource, sLog);
+                EventLog.CreateEventSource(strMyApp, sLog);
 
             using (EventLog myLog = new EventLog())
             {
-                myLog.Source = sSource;
-                myLog.WriteEntry(sEvent, evt_type);
+                myLog.Source = strMyApp;
+                myLog.WriteEntry(strEvent, evt_type);
             }
         }
 

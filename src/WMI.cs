@@ -21,7 +21,7 @@ namespace MeldaVia
 
             // Connection is local unless both host and user are set. A host given alone still uses
             // the local machine.
-            this.UseLocalhost = (String.IsNullOrEmpty(_host) || String.IsNullOrEmpty(_user)) ? true : false;
+            this.UseLocalhost = String.IsNullOrEmpty(_host) || String.IsNullOrEmpty(_user);
             this.conn_options = new ConnectionOptions();
             this.conn_options.Username = user;
             this.conn_options.Password = pwd;
@@ -71,8 +71,7 @@ namespace MeldaVia
             StateResultObject SRO = new StateResultObject(StateResultConst.Error, "", null, "WMI");
             try
             {
-                string path_object = xml_path;
-                ManagementPath p = new ManagementPath(path_object);
+                ManagementPath p = new ManagementPath(xml_path);
                 ManagementObject conSection = new ManagementObject(this.scope, p, null);
                 conSection.Get();
 
