@@ -65,7 +65,7 @@ namespace MeldaVia {
 
         #region for file format in version < 7.1.1.xxx
         /// <summary>
-        /// These short tags are kept so export files in the older format can still be read.
+        /// These short tags mark the sections of each site and pool line that SaveToFile writes.
         /// </summary>
         public const string ST001 = "<st001>";
         public const string ST002 = "<st002>";
